@@ -4,6 +4,8 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
+using System.Reflection;
+using System.Security.AccessControl;
 
 namespace akbcf {
     public partial class EditForm : Form {
@@ -990,6 +992,15 @@ namespace akbcf {
             this.ResumeLayout (false);
         }
         
+        /// <summary>
+        /// Fills the two lists with the names in LoadResources' order, since ShowAction selects
+        /// their entries by text and the handlers read the code at the same index.
+        /// </summary>
+        private void EditForm_Load (Object sender, EventArgs e) {
+            foreach (String name in InputKeys.Values) InputKeyList.Items.Add (name);
+            foreach (String name in Specials.Values) SpecialList.Items.Add (name);
+        }
+        
         private void Cancel_Click (Object sender, EventArgs e) {
             Close ();
         }
@@ -1000,7 +1011,7 @@ namespace akbcf {
         /// </summary>
         private void Apply_Click (Object sender, EventArgs e) {
             if (SaveConfig ()) {
-                IntPtr window = Module1.FindWindow ("APPLE_KEYBOARD_BRIDGE", "Apple Keyboard Bridge");
+                IntPtr window = Module1.FindWindow (App.Class, App.Title);
                 if (window != IntPtr.Zero) {
                     // 0x8001 is the message the utility window listens for. Nothing is posted if
                     // its window is not found.
@@ -1044,6 +1055,22 @@ namespace akbcf {
                 // current value to find the command slot to free.
                 ResetActionsExceptFor (null);
                 GetSelectedAction () = 0xffff;
+            }
+        }
+        
+        private void InputKeyList_SelectedIndexChanged (Object sender, EventArgs e) {
+            if (!IsSuspended && InputKeyList.SelectedIndex >= 0) {
+                InputKey.Checked = true;
+                ResetActionsExceptFor (InputKeyList);
+                GetSelectedAction () = new List<UInt16> (InputKeys.Keys)[InputKeyList.SelectedIndex];
+            }
+        }
+        
+        private void SpecialList_SelectedIndexChanged (Object sender, EventArgs e) {
+            if (!IsSuspended && SpecialList.SelectedIndex >= 0) {
+                Special.Checked = true;
+                ResetActionsExceptFor (SpecialList);
+                GetSelectedAction () = new List<UInt16> (Specials.Keys)[SpecialList.SelectedIndex];
             }
         }
         
@@ -1158,6 +1185,68 @@ namespace akbcf {
         }
         
         /// <summary>
+        /// akb.cf holds the key values as 16-bit numbers in Config's field order, cr then cs, then
+        /// the eight command slots as strings. args[0], when given, names the file to edit.
+        /// </summary>
+        private void LoadConfig (String[] args) {
+            if (args.Length > 0) ConfigPath = args[0];
+            
+            // A missing, short or unreadable file leaves the defaults, so the editor still opens.
+            try {
+                using (BinaryReader reader = new BinaryReader (File.OpenRead (ConfigPath))) {
+                    Config data = new Config ();
+                    String[] cmds = new String[ConfigCmds.Length];
+                    foreach (Object keys in new Object[] {data.cr, data.cs}) {
+                        foreach (FieldInfo key in keys.GetType ().GetFields ()) {
+                            key.SetValue (keys, reader.ReadUInt16 ());
+                        }
+                    }
+                    for (int i = 0; i < cmds.Length; i ++) cmds[i] = reader.ReadString ();
+                    
+                    ConfigData = data;
+                    ConfigCmds = cmds;
+                }
+            }
+            catch (IOException) {}
+            catch (UnauthorizedAccessException) {}
+            catch (FormatException) {}
+        }
+        
+        /// <summary>
+        /// Writes ConfigData and ConfigCmds to ConfigPath. Returns true only when the file was
+        /// written.
+        /// </summary>
+        private bool SaveConfig () {
+            try {
+                // The Write right is granted first when the user lacks it. Where the system has no
+                // ACLs, the file system's own permissions decide.
+                try {
+                    Acl.Principal user = Acl.Principal.Current;
+                    if (!user.HasRight (ConfigPath, FileSystemRights.Write)) {
+                        user.AddRight (ConfigPath, FileSystemRights.Write);
+                    }
+                }
+                catch (PlatformNotSupportedException) {}
+                
+                using (BinaryWriter writer = new BinaryWriter (File.Create (ConfigPath))) {
+                    foreach (Object keys in new Object[] {ConfigData.cr, ConfigData.cs}) {
+                        foreach (FieldInfo key in keys.GetType ().GetFields ()) {
+                            writer.Write ((UInt16) key.GetValue (keys));
+                        }
+                    }
+                    foreach (String cmd in ConfigCmds) writer.Write (cmd);
+                }
+                return true;
+            }
+            catch (IOException) {
+                return false;
+            }
+            catch (UnauthorizedAccessException) {
+                return false;
+            }
+        }
+        
+        /// <summary>
         /// Maps a stored value to the radio buttons. 0xffff is nothing, 1 to 0xff is a key code,
         /// 0xff00 to 0xff07 is a command slot, and 0xff08 to 0xfffe is a special function.
         /// IsSuspended is raised so the change handlers do not write back while the controls are
@@ -1166,7 +1255,7 @@ namespace akbcf {
         private void ShowAction (UInt16 action) {
             // The ScopedFlag clears IsSuspended again when disposed, even if setting a control
             // throws.
-            using (new ScopedFlag (ref IsSuspended)) {
+            using (new ScopedFlag (IsSuspended, value => IsSuspended = value)) {
                 DoNothing.Checked = (action == 0xffff) ? true : false;
                 
                 // A key code in range but absent from InputKeys still checks InputKey, with no
@@ -1256,7 +1345,7 @@ namespace akbcf {
         /// re-enter the change handlers.
         /// </summary>
         private void ResetActionsExceptFor (Control control) {
-            using (new ScopedFlag (ref IsSuspended)) {
+            using (new ScopedFlag (IsSuspended, value => IsSuspended = value)) {
                 if (control != InputKeyList) InputKeyList.SelectedIndex = -1;
                 if (control != SpecialList) SpecialList.SelectedIndex = -1;
                 

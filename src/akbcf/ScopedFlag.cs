@@ -6,20 +6,19 @@ namespace akbcf
     internal sealed class ScopedFlag : IDisposable
     {
         /// <summary>
-        /// The flag arrives boxed and the box is copied into a field, so later assignments change
-        /// only that field, not the caller's variable.
+        /// A class cannot hold a ref to the caller's variable, so the flag is written through the
+        /// caller's setter: raised now, and its old value put back on Dispose.
         /// </summary>
-        public ScopedFlag(ValueType flag)
+        public ScopedFlag(bool flag, Action<bool> set)
         {
-            _ref = flag;
-            // Throws when the boxed value is not a bool.
-            _val = (bool)flag;
-            _ref = true;
+            _ref = set;
+            _val = flag;
+            _ref(true);
         }
 
         private void Restore()
         {
-            _ref = _val;
+            _ref(_val);
         }
 
         protected void Dispose(bool disposing)
@@ -37,7 +36,7 @@ namespace akbcf
             GC.SuppressFinalize(this);
         }
 
-        private ValueType _ref;
+        private Action<bool> _ref;
 
         private bool _val;
     }
