@@ -63,7 +63,7 @@ public class PartsTests
         // An Allow for another of the user's roles matches: nothing is added.
         FileSecurity sec = Rules(Rule(Admins, FileSystemRights.FullControl, AccessControlType.Allow));
         new Principal(new RolePrincipal(World, Admins)).AddRight(sec, FileSystemRights.Write);
-        Assert.Equal(1, sec.GetAccessRules(true, true, typeof(SecurityIdentifier)).Count);
+        Assert.Single(sec.GetAccessRules(true, true, typeof(SecurityIdentifier)));
 
         Principal user = new Principal(new RolePrincipal(World));
         user.AddRight(sec, FileSystemRights.Write);
