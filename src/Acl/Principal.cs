@@ -36,7 +36,7 @@ namespace Acl
             } else {
                 // A path that is not an existing file is treated as naming its parent directory,
                 // so a missing file is checked against the folder that would hold it.
-                return HasRight(IoIn.Directory.GetAccessControl(IoIn.Path.GetDirectoryName(path)),right);
+                return HasRight(IoIn.Directory.GetAccessControl(IoIn.Path.GetDirectoryName(IoIn.Path.GetFullPath(path))),right);
             }                
 		}
 
@@ -48,9 +48,9 @@ namespace Acl
             foreach (FileSystemAccessRule r in sec.GetAccessRules(true, true, typeof(SecurityIdentifier)))
             {
                 SecurityIdentifier identity = r.IdentityReference as SecurityIdentifier;
-                // Only rules whose rights equal the requested value exactly, or are FullControl,
-                // count; a rule holding the right among other bits is ignored.
-                if(r.FileSystemRights == right || r.FileSystemRights == FileSystemRights.FullControl) {
+                // A rule counts when it holds every bit of the requested right, alone or among
+                // other bits such as Modify, Synchronize or FullControl.
+                if((r.FileSystemRights & right) == right) {
                     if (_user.IsInRole(identity))
                     {
                         // Any matching Deny for a role of the user wins at once, even after an
@@ -78,7 +78,7 @@ namespace Acl
 				AddRight(sec,right);
 				IoIn.File.SetAccessControl(path,sec);
 			} else {
-                string dir = IoIn.Path.GetDirectoryName(path);
+                string dir = IoIn.Path.GetDirectoryName(IoIn.Path.GetFullPath(path));
 				DirectorySecurity sec = IoIn.Directory.GetAccessControl(dir);
 				AddRight(sec,right);
 				IoIn.Directory.SetAccessControl(dir,sec);
@@ -93,7 +93,7 @@ namespace Acl
             foreach (FileSystemAccessRule r in sec.GetAccessRules(true, true, typeof(SecurityIdentifier)))
             {
                 SecurityIdentifier identity = r.IdentityReference as SecurityIdentifier;
-                if (r.FileSystemRights == right || r.FileSystemRights == FileSystemRights.FullControl)
+                if ((r.FileSystemRights & right) == right)
                 {
                     if (_user.IsInRole(identity))
                     {

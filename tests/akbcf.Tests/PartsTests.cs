@@ -45,7 +45,7 @@ public class PartsTests
     }
 
     [Fact]
-    public void HasRightCountsExactRulesForTheUsersRolesAndDenyWins()
+    public void HasRightCountsRulesHoldingTheRightForTheUsersRolesAndDenyWins()
     {
         Principal user = new Principal(new RolePrincipal(World));
         Assert.True(user.HasRight(Rules(Rule(World, FileSystemRights.Write, AccessControlType.Allow)), FileSystemRights.Write));
@@ -53,8 +53,10 @@ public class PartsTests
         Assert.False(user.HasRight(Rules(Rule(World, FileSystemRights.Write, AccessControlType.Allow),
             Rule(World, FileSystemRights.Write, AccessControlType.Deny)), FileSystemRights.Write));
         Assert.False(user.HasRight(Rules(Rule(Admins, FileSystemRights.Write, AccessControlType.Allow)), FileSystemRights.Write));
-        Assert.False(user.HasRight(Rules(Rule(World, FileSystemRights.Write | FileSystemRights.Read, AccessControlType.Allow)),
-            FileSystemRights.Write));
+        Assert.True(user.HasRight(Rules(Rule(World, FileSystemRights.Modify, AccessControlType.Allow)), FileSystemRights.Write));
+        Assert.False(user.HasRight(Rules(Rule(World, FileSystemRights.Write, AccessControlType.Allow),
+            Rule(World, FileSystemRights.Modify, AccessControlType.Deny)), FileSystemRights.Write));
+        Assert.False(user.HasRight(Rules(Rule(World, FileSystemRights.Read, AccessControlType.Allow)), FileSystemRights.Write));
     }
 
     [Fact]
