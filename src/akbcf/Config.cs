@@ -23,7 +23,7 @@ namespace akbcf {
             public UInt16 Eject = 0xffff;
         }
         
-        public Singles cr = new Singles ();
-        public Combinations cs = new Combinations ();
+        public Singles Alone = new Singles ();
+        public Combinations Fn = new Combinations ();
     }
 }

@@ -1185,8 +1185,8 @@ namespace akbcf {
         }
         
         /// <summary>
-        /// akb.cf holds the key values as 16-bit numbers in Config's field order, cr then cs, then
-        /// the eight command slots as strings. args[0], when given, names the file to edit.
+        /// akb.cf holds the key values as 16-bit numbers in Config's field order, Alone then Fn,
+        /// then the eight command slots as strings. args[0], when given, names the file to edit.
         /// </summary>
         private void LoadConfig (String[] args) {
             if (args.Length > 0) ConfigPath = args[0];
@@ -1196,7 +1196,7 @@ namespace akbcf {
                 using (BinaryReader reader = new BinaryReader (File.OpenRead (ConfigPath))) {
                     Config data = new Config ();
                     String[] cmds = new String[ConfigCmds.Length];
-                    foreach (Object keys in new Object[] {data.cr, data.cs}) {
+                    foreach (Object keys in new Object[] {data.Alone, data.Fn}) {
                         foreach (FieldInfo key in keys.GetType ().GetFields ()) {
                             key.SetValue (keys, reader.ReadUInt16 ());
                         }
@@ -1229,7 +1229,7 @@ namespace akbcf {
                 catch (PlatformNotSupportedException) {}
                 
                 using (BinaryWriter writer = new BinaryWriter (File.Create (ConfigPath))) {
-                    foreach (Object keys in new Object[] {ConfigData.cr, ConfigData.cs}) {
+                    foreach (Object keys in new Object[] {ConfigData.Alone, ConfigData.Fn}) {
                         foreach (FieldInfo key in keys.GetType ().GetFields ()) {
                             writer.Write ((UInt16) key.GetValue (keys));
                         }
@@ -1309,29 +1309,29 @@ namespace akbcf {
         /// </summary>
         private ref UInt16 GetSelectedAction () {
             if (Tab.SelectedIndex == 0) {
-                if (Eject.Checked) return ref ConfigData.cr.Eject;
-                if (Alnum.Checked) return ref ConfigData.cr.Alnum;
-                if (Kana.Checked) return ref ConfigData.cr.Kana;
+                if (Eject.Checked) return ref ConfigData.Alone.Eject;
+                if (Alnum.Checked) return ref ConfigData.Alone.Alnum;
+                if (Kana.Checked) return ref ConfigData.Alone.Kana;
             }
             else {
-                if (FnF1.Checked) return ref ConfigData.cs.F1;
-                if (FnF2.Checked) return ref ConfigData.cs.F2;
-                if (FnF3.Checked) return ref ConfigData.cs.F3;
-                if (FnF4.Checked) return ref ConfigData.cs.F4;
-                if (FnF5.Checked) return ref ConfigData.cs.F5;
-                if (FnF6.Checked) return ref ConfigData.cs.F6;
-                if (FnF7.Checked) return ref ConfigData.cs.F7;
-                if (FnF8.Checked) return ref ConfigData.cs.F8;
-                if (FnF9.Checked) return ref ConfigData.cs.F9;
-                if (FnF10.Checked) return ref ConfigData.cs.F10;
-                if (FnF11.Checked) return ref ConfigData.cs.F11;
-                if (FnF12.Checked) return ref ConfigData.cs.F12;
-                if (FnDel.Checked) return ref ConfigData.cs.Del;
-                if (FnUp.Checked) return ref ConfigData.cs.Up;
-                if (FnDown.Checked) return ref ConfigData.cs.Down;
-                if (FnLeft.Checked) return ref ConfigData.cs.Left;
-                if (FnRight.Checked) return ref ConfigData.cs.Right;
-                if (FnEject.Checked) return ref ConfigData.cs.Eject;
+                if (FnF1.Checked) return ref ConfigData.Fn.F1;
+                if (FnF2.Checked) return ref ConfigData.Fn.F2;
+                if (FnF3.Checked) return ref ConfigData.Fn.F3;
+                if (FnF4.Checked) return ref ConfigData.Fn.F4;
+                if (FnF5.Checked) return ref ConfigData.Fn.F5;
+                if (FnF6.Checked) return ref ConfigData.Fn.F6;
+                if (FnF7.Checked) return ref ConfigData.Fn.F7;
+                if (FnF8.Checked) return ref ConfigData.Fn.F8;
+                if (FnF9.Checked) return ref ConfigData.Fn.F9;
+                if (FnF10.Checked) return ref ConfigData.Fn.F10;
+                if (FnF11.Checked) return ref ConfigData.Fn.F11;
+                if (FnF12.Checked) return ref ConfigData.Fn.F12;
+                if (FnDel.Checked) return ref ConfigData.Fn.Del;
+                if (FnUp.Checked) return ref ConfigData.Fn.Up;
+                if (FnDown.Checked) return ref ConfigData.Fn.Down;
+                if (FnLeft.Checked) return ref ConfigData.Fn.Left;
+                if (FnRight.Checked) return ref ConfigData.Fn.Right;
+                if (FnEject.Checked) return ref ConfigData.Fn.Eject;
             }
             
             // With no mapped key checked, callers get a ref to Module1.l, reset to 0 on every

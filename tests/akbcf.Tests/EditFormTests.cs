@@ -33,7 +33,7 @@ public class EditFormTests
         Find<RadioButton>(form, key).PerformClick();
     }
 
-    // The key values of akb.cf in Config's field order (cr: Eject, Alnum, Kana; cs: F1 ... F12,
+    // The key values of akb.cf in Config's field order (Alone: Eject, Alnum, Kana; Fn: F1 ... F12,
     // Del, Up, Down, Left, Right, Eject), then its eight command slots.
     private static ushort[] ReadFile(string path, out string[] cmds)
     {
