@@ -6,7 +6,7 @@ static class Module1
     /// <summary>
     /// Handed out by GetSelectedAction when no mapped key is checked.
     /// </summary>
-    public static UInt16 l;
+    public static UInt16 Unmapped;
 
     [DllImport("user32.dll", CharSet = CharSet.Auto)]
     public static extern IntPtr FindWindow(string lpClassName, string lpWindowName);

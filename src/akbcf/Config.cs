@@ -3,7 +3,7 @@ using System;
 namespace akbcf {
     /// <summary>
     /// What each special key does, as the values ShowAction reads. Every key starts as 0xffff, "do
-    /// nothing"; 0 is never stored, since it marks the Module1.l fallback.
+    /// nothing"; 0 is never stored, since it marks the Module1.Unmapped fallback.
     /// </summary>
     public class Config {
         /// <summary>

@@ -1082,8 +1082,8 @@ namespace akbcf {
             ref UInt16 param = ref GetSelectedAction ();
             UInt16 value = param;
             
-            // A zero value comes from the Module1.l fallback, meaning no mapped key is checked, so
-            // typing is ignored.
+            // A zero value comes from the Module1.Unmapped fallback, meaning no mapped key is
+            // checked, so typing is ignored.
             if (value != 0) {
                 int i;
                 
@@ -1334,10 +1334,10 @@ namespace akbcf {
                 if (FnEject.Checked) return ref ConfigData.Fn.Eject;
             }
             
-            // With no mapped key checked, callers get a ref to Module1.l, reset to 0 on every
-            // call, so their writes land there and leave ConfigData unchanged.
-            Module1.l = 0;
-            return ref Module1.l;    // Invalid operation.
+            // With no mapped key checked, callers get a ref to Module1.Unmapped, reset to 0 on
+            // every call, so their writes land there and leave ConfigData unchanged.
+            Module1.Unmapped = 0;
+            return ref Module1.Unmapped;    // Invalid operation.
         }
         
         /// <summary>
