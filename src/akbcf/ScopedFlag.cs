@@ -11,14 +11,14 @@ namespace akbcf
         /// </summary>
         public ScopedFlag(bool flag, Action<bool> set)
         {
-            _ref = set;
-            _val = flag;
-            _ref(true);
+            _set = set;
+            _saved = flag;
+            _set(true);
         }
 
         private void Restore()
         {
-            _ref(_val);
+            _set(_saved);
         }
 
         protected void Dispose(bool disposing)
@@ -36,8 +36,8 @@ namespace akbcf
             GC.SuppressFinalize(this);
         }
 
-        private Action<bool> _ref;
+        private Action<bool> _set;
 
-        private bool _val;
+        private bool _saved;
     }
 }
