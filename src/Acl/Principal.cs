@@ -1,10 +1,7 @@
 using System.IO;
 using System.Collections.Generic;
 using System.Security.Principal;
-using Microsoft.Win32;
 using System.Security.AccessControl;
-using AclIn = System.Security.AccessControl;
-using IoIn = System.IO;
 
 namespace Acl
 {
@@ -31,12 +28,12 @@ namespace Acl
 
 		public bool HasRight(string path, FileSystemRights right)
 		{
-            if (IoIn.File.Exists(path)) {
-                return HasRight(IoIn.File.GetAccessControl(path),right);
+            if (File.Exists(path)) {
+                return HasRight(File.GetAccessControl(path),right);
             } else {
                 // A path that is not an existing file is treated as naming its parent directory,
                 // so a missing file is checked against the folder that would hold it.
-                return HasRight(IoIn.Directory.GetAccessControl(IoIn.Path.GetDirectoryName(IoIn.Path.GetFullPath(path))),right);
+                return HasRight(Directory.GetAccessControl(Path.GetDirectoryName(Path.GetFullPath(path))),right);
             }                
 		}
 
@@ -72,16 +69,16 @@ namespace Acl
 		/// </summary>
 		public void AddRight(string path, FileSystemRights right)
 		{		
-			if(IoIn.File.Exists(path))
+			if(File.Exists(path))
 			{
-                AclIn.FileSecurity sec = IoIn.File.GetAccessControl(path);
+                FileSecurity sec = File.GetAccessControl(path);
 				AddRight(sec,right);
-				IoIn.File.SetAccessControl(path,sec);
+				File.SetAccessControl(path,sec);
 			} else {
-                string dir = IoIn.Path.GetDirectoryName(IoIn.Path.GetFullPath(path));
-				DirectorySecurity sec = IoIn.Directory.GetAccessControl(dir);
+                string dir = Path.GetDirectoryName(Path.GetFullPath(path));
+				DirectorySecurity sec = Directory.GetAccessControl(dir);
 				AddRight(sec,right);
-				IoIn.Directory.SetAccessControl(dir,sec);
+				Directory.SetAccessControl(dir,sec);
 			}
 		}
 
@@ -105,9 +102,9 @@ namespace Acl
                 }
             }
             // remove the Denies (supersets of the right we want).
-            foreach (FileSystemAccessRule idsRule in denies)
+            foreach (FileSystemAccessRule deny in denies)
             {
-                sec.RemoveAccessRule(idsRule);
+                sec.RemoveAccessRule(deny);
             }
             // An Allow is added only when no matching one exists, so repeated calls add no
             // duplicate rule.
