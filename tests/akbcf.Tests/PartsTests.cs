@@ -4,7 +4,6 @@ using System.Security.AccessControl;
 using System.Security.Principal;
 using Acl;
 using akbcf;
-using b;
 using Xunit;
 
 public class PartsTests

@@ -5,7 +5,7 @@ using System.Security;
 using System.Runtime.ConstrainedExecution;
 using System.Threading;
 
-namespace b
+namespace akbcf
 {
 	// uninitializes events in all modules when a module exits
 	class ModuleUninitializer : Stack
@@ -61,12 +61,12 @@ namespace b
 		[PrePrepareMethod, SecurityCritical]
 		private void SingletonDomainUnload(object source, EventArgs arguments)
 		{
-			bool flag = false;
+			bool lockTaken = false;
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
 				RuntimeHelpers.PrepareConstrainedRegions();
-				Monitor.Enter(@lock, ref flag);
+				Monitor.Enter(@lock, ref lockTaken);
 				// Stack enumeration runs handlers last-added first.
 				foreach (EventHandler handler in this)
 				{
@@ -75,7 +75,7 @@ namespace b
 			}
 			finally
 			{
-				if (flag)
+				if (lockTaken)
 				{
 					Monitor.Exit(@lock);
 				}
