@@ -1256,7 +1256,7 @@ namespace akbcf {
             // The ScopedFlag clears IsSuspended again when disposed, even if setting a control
             // throws.
             using (new ScopedFlag (IsSuspended, value => IsSuspended = value)) {
-                DoNothing.Checked = (action == 0xffff) ? true : false;
+                DoNothing.Checked = action == 0xffff;
                 
                 // A key code in range but absent from InputKeys still checks InputKey, with no
                 // list entry selected.
